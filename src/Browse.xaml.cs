@@ -100,10 +100,9 @@ namespace Simple_Recorder
             if (RecordingsListBox.SelectedItems.Count > 0)
             {
                 int selectedItemIndex = RecordingsListBox.SelectedIndex;
-                // The item comes from the generated container, so it can be null when the selected
-                // item is not realized.
-                ListBoxItem selectedItem = RecordingsListBox.ItemContainerGenerator.ContainerFromIndex(selectedItemIndex) as ListBoxItem;
-                Recording rec = selectedItem.DataContext as Recording;
+                // The item comes from the list's items, not its container, which is null while the
+                // selected item is not realized.
+                Recording rec = RecordingsListBox.Items[selectedItemIndex] as Recording;
                 this.selectedRecording = rec;
             }
             else
