@@ -150,14 +150,14 @@ namespace Simple_Recorder
 
         private void recordTimerStart()
         {
-            // The elapsed time resets only when the worker is idle; if the old worker is still
-            // busy, the time carries on.
+            // The elapsed time resets for each take; a worker that is still stopping from the last
+            // take is run again by bw_RunWorkerCompleted.
+            recordTimer.Reset();
+            recordTimer.Start();
             if (!recordTimerBw.IsBusy)
             {
-                recordTimer.Reset();
+                recordTimerBw.RunWorkerAsync();
             }
-            recordTimer.Start();
-            recordTimerBw.RunWorkerAsync();
         }
 
         //  Play & Stop Button
@@ -219,6 +219,11 @@ namespace Simple_Recorder
         {
             if (e.Cancelled)
             {
+                // A take started while this worker was stopping, so it runs again for that take.
+                if (microphone.State == MicrophoneState.Started)
+                {
+                    recordTimerBw.RunWorkerAsync();
+                }
             }
             else if (e.Error != null)
             {
