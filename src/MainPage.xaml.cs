@@ -241,7 +241,7 @@ namespace Simple_Recorder
         private string timeSpanFormat(TimeSpan ts)
         {
             string timeString = "{1:00}:{2:00}.{3:00}";
-            timeString = String.Format(timeString, ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
+            timeString = String.Format(timeString, ts.Hours, (int)ts.TotalMinutes, ts.Seconds, ts.Milliseconds / 10);
             return timeString;
         }
 
