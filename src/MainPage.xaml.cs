@@ -320,17 +320,19 @@ namespace Simple_Recorder
                 ISF.DeleteFile(filetime);
             }
 
-            IsolatedStorageFileStream file = new IsolatedStorageFileStream(filename, FileMode.Create, ISF);
-            // ToArray is called twice, making two copies of the whole take.
-            file.Write(stream.ToArray(), 0, stream.ToArray().Length);
-
             Recording newRecording;
-            // Numbers continue from the newest entry, so deleting the newest entry lets its number
-            // be reused.
-            int number = Recordings.Instance.recordings.Count == 0 ? 1 : Recordings.Instance.recordings[0].Number+1;
-            // Size is read before Close, while the stream is still open.
-            newRecording = new Recording() { Name = "Recording " + number, Number = number, FileName = filetime, Length = recordTimer.Elapsed, SampleRate = microphone.SampleRate, Time = savetime, Size = file.Length};
-            file.Close();          
+            using (IsolatedStorageFileStream file = new IsolatedStorageFileStream(filename, FileMode.Create, ISF))
+            {
+                // ToArray is called twice, making two copies of the whole take.
+                file.Write(stream.ToArray(), 0, stream.ToArray().Length);
+
+                // Numbers continue from the newest entry, so deleting the newest entry lets its number
+                // be reused.
+                int number = Recordings.Instance.recordings.Count == 0 ? 1 : Recordings.Instance.recordings[0].Number+1;
+                // Size is read before Close, while the stream is still open.
+                newRecording = new Recording() { Name = "Recording " + number, Number = number, FileName = filetime, Length = recordTimer.Elapsed, SampleRate = microphone.SampleRate, Time = savetime, Size = file.Length};
+                file.Close();          
+            }
             Recordings.Instance.Add(newRecording);
             return filename;
         }

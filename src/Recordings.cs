@@ -84,10 +84,12 @@ namespace Simple_Recorder
         {
             // FileName holds only the bare name, so the folder is added back here.
             string filename = directory + "/" + recordings[index].FileName;
-            IsolatedStorageFile ISF = IsolatedStorageFile.GetUserStoreForApplication();
-            // The file is deleted before the list entry, so a failed delete leaves the list
-            // unchanged.
-            ISF.DeleteFile(filename);
+            using (IsolatedStorageFile ISF = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                // The file is deleted before the list entry, so a failed delete leaves the list
+                // unchanged.
+                ISF.DeleteFile(filename);
+            }
             recordings.RemoveAt(index);
             saveRecordingsList();
         }
