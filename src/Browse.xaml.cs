@@ -27,13 +27,14 @@ namespace Simple_Recorder
         private SoundEffectInstance soundInstance;
         private bool soundIsPlaying;
         private Recording selectedRecording; 
+        private DispatcherTimer dt;
 
         //  Constructor
         public Browse()
         {
             InitializeComponent();
 
-            DispatcherTimer dt = new DispatcherTimer();
+            dt = new DispatcherTimer();
             dt.Interval = TimeSpan.FromMilliseconds(33);
             dt.Tick += new EventHandler(dt_Tick);
             dt.Start();
@@ -60,6 +61,16 @@ namespace Simple_Recorder
                 btnDelete.IsEnabled = true;
                 btnBack.IsEnabled = true;
                 btnPlayStop.Style = Application.Current.Resources["BtnPlayStyle"] as Style;
+            }
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+            // Going back discards this page, so its timer stops and no longer keeps the page alive.
+            if (e.NavigationMode == NavigationMode.Back)
+            {
+                dt.Stop();
             }
         }
 
