@@ -240,8 +240,8 @@ namespace Simple_Recorder
 
         private string timeSpanFormat(TimeSpan ts)
         {
-            string timeString = "{1:00}:{2:00}.{3:00}";
-            timeString = String.Format(timeString, ts.Hours, (int)ts.TotalMinutes, ts.Seconds, ts.Milliseconds / 10);
+            string timeString = "{0:00}:{1:00}.{2:00}";
+            timeString = String.Format(timeString, (int)ts.TotalMinutes, ts.Seconds, ts.Milliseconds / 10);
             return timeString;
         }
 

@@ -20,9 +20,9 @@ namespace Simple_Recorder.Model
             get
             {
                 // Hours count into the minutes, so a take of 1 h 2 min 3.45 s shows as 62:03.45.
-                string timeString = "{1:00}:{2:00}.{3:00}";
+                string timeString = "{0:00}:{1:00}.{2:00}";
                 // Milliseconds divided by 10 give hundredths: 456 ms shows as 45.
-                timeString = String.Format(timeString, Length.Hours, (int)Length.TotalMinutes, Length.Seconds, Length.Milliseconds/10);
+                timeString = String.Format(timeString, (int)Length.TotalMinutes, Length.Seconds, Length.Milliseconds/10);
                 return timeString;
             }
         }
