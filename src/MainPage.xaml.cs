@@ -255,19 +255,19 @@ namespace Simple_Recorder
 
             stream.Write(encoding.GetBytes("RIFF"), 0, 4);
             // Offset 4 holds the RIFF size, filled in by UpdateWavHeader.
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4); //Temp place for filesize
+            stream.Write(BitConverter.GetBytes(0), 0, 4); //Temp place for filesize
             stream.Write(encoding.GetBytes("WAVE"), 0, 4);
             stream.Write(encoding.GetBytes("fmt "), 0, 4);
-            stream.Write(BitConverter.GetBytes((int)16), 0, 4); //equals 16
+            stream.Write(BitConverter.GetBytes(16), 0, 4); //equals 16
             stream.Write(BitConverter.GetBytes((short)1), 0, 2);
             stream.Write(BitConverter.GetBytes((short)1), 0, 2); //Mono = 1, Stereo = 2
             stream.Write(BitConverter.GetBytes(sampleRate), 0, 4);
             stream.Write(BitConverter.GetBytes(sampleRate * 2), 0, 4);
-            stream.Write(BitConverter.GetBytes((short)(2)), 0, 2);
+            stream.Write(BitConverter.GetBytes((short)2), 0, 2);
             stream.Write(BitConverter.GetBytes((short)16), 0, 2);
             stream.Write(encoding.GetBytes("data"), 0, 4);
             // Offset 40 holds the data size, filled in by UpdateWavHeader.
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4); // Temp place for data size
+            stream.Write(BitConverter.GetBytes(0), 0, 4); // Temp place for data size
         }
 
         public void UpdateWavHeader(Stream stream)
