@@ -104,17 +104,16 @@ namespace Simple_Recorder
         //  On item selected
         private void RecordingsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            btnDelete.IsEnabled = RecordingsListBox.SelectedIndex == -1 ? false : true;
+            btnDelete.IsEnabled = RecordingsListBox.SelectedIndex != -1;
 
-            btnPlayStop.IsEnabled = RecordingsListBox.SelectedIndex == -1 ? false : true;
+            btnPlayStop.IsEnabled = RecordingsListBox.SelectedIndex != -1;
 
             if (RecordingsListBox.SelectedItems.Count > 0)
             {
                 int selectedItemIndex = RecordingsListBox.SelectedIndex;
                 // The item comes from the list's items, not its container, which is null while the
                 // selected item is not realized.
-                Recording rec = RecordingsListBox.Items[selectedItemIndex] as Recording;
-                this.selectedRecording = rec;
+                this.selectedRecording = RecordingsListBox.Items[selectedItemIndex] as Recording;
             }
             else
             {
