@@ -57,7 +57,7 @@ namespace Simple_Recorder
 
         public void loadRecordingsList()
         {
-            var tempRecordings = new ObservableCollection<Recording>();
+            ObservableCollection<Recording> tempRecordings;
             var settings = IsolatedStorageSettings.ApplicationSettings;
             // If the stored value is missing or of another type, the list created in the
             // constructor stays in place.

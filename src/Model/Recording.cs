@@ -54,8 +54,7 @@ namespace Simple_Recorder.Model
         {
             // Shallow copy; every field here is a value type or string, so the copy shares no
             // mutable state.
-            Recording r = (Recording) this.MemberwiseClone();
-            return r;
+            return (Recording) this.MemberwiseClone();
         }
 
     }
